@@ -1,0 +1,7 @@
+namespace PrileVan.Core.Entity
+{
+    public abstract class EntityBase
+    {
+        public long id { get; set; }
+    }
+}
