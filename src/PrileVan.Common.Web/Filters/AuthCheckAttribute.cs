@@ -21,7 +21,7 @@ namespace PrileVan.Common.Web.Filters
     public class AuthCheckAttribute : ActionFilterAttribute
     {
         /// <summary>
-        /// 表达式达式
+        /// 表达式
         /// Func(req),如(req)=>req.total_money>300
         /// 如果为false，则不校验
         /// </summary>
