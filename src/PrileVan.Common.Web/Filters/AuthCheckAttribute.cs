@@ -84,8 +84,8 @@ namespace PrileVan.Common.Web.Filters
             }
 
             //禁止多次使用
-            string useUsedKey = $"auth_code_check_qty:{key}";
-            long usedQty = RedisHelper.IncrBy(useUsedKey);
+            string usedQtyKey = $"auth_code_check_qty:{key}";
+            long usedQty = RedisHelper.IncrBy(usedQtyKey);
 
             if (usedQty > 1)
             {//只增加不操作次数
@@ -95,7 +95,7 @@ namespace PrileVan.Common.Web.Filters
             else
             {
                 //设置保存30分钟
-                RedisHelper.Expire(useUsedKey, TimeSpan.FromMinutes(30));
+                RedisHelper.Expire(usedQtyKey, TimeSpan.FromMinutes(30));
             }
             await base.OnActionExecutionAsync(context, next);
         }
